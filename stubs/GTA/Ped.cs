@@ -3,11 +3,11 @@ namespace GTA
 {
 	public class Ped : HandleObject
 	{
-		private Vector3 position;
+		private Vector3 _position;
 
 		internal Ped(Vector3 position)
 		{
-			this.position = position;
+			_position = position;
 			Task = new PedTasks(this);
 		}
 
@@ -15,8 +15,8 @@ namespace GTA
 
 		public Vector3 Position
 		{
-			get { return CurrentVehicle != null ? CurrentVehicle.Position : position; }
-			internal set { position = value; }
+			get { return CurrentVehicle != null ? CurrentVehicle.Position : _position; }
+			internal set { _position = value; }
 		}
 
 		/// <summary>
@@ -45,11 +45,11 @@ namespace GTA
 
 	public class PedTasks
 	{
-		private readonly Ped ped;
+		private readonly Ped _ped;
 
 		internal PedTasks(Ped ped)
 		{
-			this.ped = ped;
+			_ped = ped;
 		}
 
 		public bool AlwaysKeepTask { get; set; }
@@ -64,7 +64,7 @@ namespace GTA
 		/// </summary>
 		public void CruiseWithVehicle(Vehicle vehicle, float speed, bool obeyTrafficLaws)
 		{
-			if (ped.isInVehicle(vehicle))
+			if (_ped.isInVehicle(vehicle))
 				vehicle.Speed = speed;
 		}
 
@@ -78,15 +78,15 @@ namespace GTA
 		/// </summary>
 		public void DriveTo(Vector3 destination, float speed, bool obeyTrafficLaws, bool option)
 		{
-			if (ped.CurrentVehicle != null)
-				ped.CurrentVehicle.Position = destination;
+			if (_ped.CurrentVehicle != null)
+				_ped.CurrentVehicle.Position = destination;
 		}
 
 		public void EnterVehicle(Vehicle vehicle, VehicleSeat seat)
 		{
 			LeaveVehicle();
-			ped.CurrentVehicle = vehicle;
-			vehicle.Driver = ped;
+			_ped.CurrentVehicle = vehicle;
+			vehicle.Driver = _ped;
 		}
 
 		/// <summary>
@@ -94,13 +94,13 @@ namespace GTA
 		/// </summary>
 		public void LeaveVehicle()
 		{
-			var vehicle = ped.CurrentVehicle;
+			var vehicle = _ped.CurrentVehicle;
 
 			if (vehicle == null)
 				return;
 
-			ped.Position = vehicle.Position;
-			ped.CurrentVehicle = null;
+			_ped.Position = vehicle.Position;
+			_ped.CurrentVehicle = null;
 			vehicle.Driver = null;
 			vehicle.Speed = 0;
 		}

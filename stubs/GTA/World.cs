@@ -81,18 +81,18 @@ namespace GTA
 
 	public abstract class HandleObject
 	{
-		private bool deleted;
+		private bool _deleted;
 
 		public bool isRequiredForMission { get; set; }
 
 		public bool Exists()
 		{
-			return !deleted;
+			return !_deleted;
 		}
 
 		public void Delete()
 		{
-			deleted = true;
+			_deleted = true;
 		}
 
 		/// <summary>
