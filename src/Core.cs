@@ -54,14 +54,15 @@ namespace UndertakerService
 			UndertakerIsOnDuty = true;
 
 			// default is to pick up dead pedestrians and return to the player's current position
-			if (!_commonObjects.Configuration.FollowPlayer)
+			if (!_commonObjects.Configuration.FollowPlayer && CommonFunctions.PedExists(Player.Character))
 				_commonObjects.Target = Player.Character.Position;
 
 			// Bodies are registered before spawning so MakeVehicleDrive can choose between chasing
 			// the player and driving to the first body.
 			RegisterDeadBodies();
 
-			CreateVehicle();
+			if (!_fail)
+				CreateVehicle();
 
 			// _fail comes from a missing player or from ObjectCreationFailed. Then the bodies are
 			// handled on the spot and the undertaker is released, with no driving.
@@ -118,8 +119,12 @@ namespace UndertakerService
 				_commonObjects.Vehicle.CanBeDamaged = true;
 				_commonObjects.Vehicle.CanBeVisiblyDamaged = true;
 
-				_commonObjects.Undertaker.Task.EnterVehicle(_commonObjects.Vehicle, VehicleSeat.Driver);
-				_commonObjects.Undertaker.Task.CruiseWithVehicle(_commonObjects.Vehicle, CommonFunctions.CorrectedSpeed(30), true);
+				if (CommonFunctions.PedExists(_commonObjects.Undertaker))
+				{
+					_commonObjects.Undertaker.Task.EnterVehicle(_commonObjects.Vehicle, VehicleSeat.Driver);
+					_commonObjects.Undertaker.Task.CruiseWithVehicle(_commonObjects.Vehicle, CommonFunctions.CorrectedSpeed(30), true);
+				}
+
 				_commonObjects.Vehicle.NoLongerNeeded();
 			}
 

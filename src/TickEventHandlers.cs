@@ -262,7 +262,7 @@ namespace UndertakerService
 			else if (_commonObjects.Vehicle.Position.DistanceTo2D(_lastVehiclePosition) >= 2.0f)
 				ResetMoveQuery();
 
-			return _stopwatch.Elapsed.Seconds < 20;
+			return _stopwatch.Elapsed.TotalSeconds < 20;
 		}
 	}
 }

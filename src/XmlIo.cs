@@ -21,9 +21,8 @@ namespace UndertakerService
         /// </summary>
         public XmlIo(String fullOrRelativePath)
         {
-            // Only the parent directory has to exist; the file itself may be missing. For a bare
-            // file name such as "a.xml", GetDirectoryName returns an empty string,
-            // Directory.Exists returns false for it, and the constructor throws.
+            // Only the parent directory has to exist; the file itself may be missing. A bare file
+            // name such as "a.xml" is taken in the working directory.
             if (IsValidFullFilename(fullOrRelativePath))
             {
                 _fullFilename = System.IO.Path.GetFullPath(fullOrRelativePath);
@@ -66,10 +65,9 @@ namespace UndertakerService
         /// <exception cref="ArgumentException">Path ist eine leerer Zeichenfolge (""), enthält nur Leerzeichen oder mehrere ungültige Zeichen. </exception>
         public T Load<T>()
         {
-            // Asserting read permission lets partially trusted callers further up the call stack
-            // load this file.
+            // Every caller up the call stack must hold read permission for this file.
             var permission = new FileIOPermission(FileIOPermissionAccess.Read, _fullFilename);
-            permission.Assert();
+            permission.Demand();
 
             var fileStream = new FileStream(_fullFilename, FileMode.Open, FileAccess.Read);
             // Default quotas apply here, so very large or deeply nested documents are rejected by
@@ -107,10 +105,10 @@ namespace UndertakerService
         public void Save<T>(T businessObject)
         {
             var permission = new FileIOPermission(FileIOPermissionAccess.Write, _fullFilename);
-            permission.Assert();
+            permission.Demand();
 
             // Creates the file, or truncates an existing one, before serialization begins. If
-            // WriteObject fails, the file is left partly written and the writer stays open.
+            // WriteObject fails, the file is left partly written; the writer is closed either way.
             var writer = new XmlTextWriter(_fullFilename, Encoding.UTF8);
             if (writer == null)
             {
@@ -118,12 +116,18 @@ namespace UndertakerService
             }
             writer.Formatting = Formatting.Indented;
 
-            // Uses the runtime type of businessObject rather than T, so a subclass is written
-            // under its own contract. A null businessObject throws here, and in that case the file
-            // has already been created by the writer and is left open.
-            var dcSerializer = new DataContractSerializer(businessObject.GetType());
-            dcSerializer.WriteObject(writer, businessObject);
-            writer.Close();
+            try
+            {
+                // Uses the runtime type of businessObject rather than T, so a subclass is written
+                // under its own contract. A null businessObject throws here, after the writer has
+                // created the file.
+                var dcSerializer = new DataContractSerializer(businessObject.GetType());
+                dcSerializer.WriteObject(writer, businessObject);
+            }
+            finally
+            {
+                writer.Close();
+            }
         }
 
         /// <summary>
@@ -140,7 +144,7 @@ namespace UndertakerService
         public bool FileIsValidWith(string validationSchemaFilename)
         {
             var permission = new FileIOPermission(FileIOPermissionAccess.Read, _fullFilename);
-            permission.Assert();
+            permission.Demand();
 
             // Reset before reading, because the flag keeps the last result. Without this, one
             // failed check would make every later check fail too.
@@ -153,15 +157,20 @@ namespace UndertakerService
             readerSettings.ValidationType = ValidationType.Schema;
             readerSettings.ValidationEventHandler += XmlValidationEventHandler;
             XmlReader reader = XmlReader.Create(_fullFilename, readerSettings);
-            // read the xml
-            while (reader.Read())
+            try
             {
+                // read the xml
+                while (reader.Read())
+                {
+                }
             }
-
-            // The reader has already been created with these settings, so this assignment does not
-            // change its behaviour. The file is released by the Close call that follows.
-            readerSettings.CloseInput = true;
-            reader.Close();
+            finally
+            {
+                // The reader has already been created with these settings, so this assignment does
+                // not change its behaviour. The file is released by the Close call that follows.
+                readerSettings.CloseInput = true;
+                reader.Close();
+            }
             return fileIsValid;
         }
         #endregion
@@ -169,7 +178,7 @@ namespace UndertakerService
         #region Private static methods
         private static bool IsValidFullFilename(string fullFilename)
         {
-            return (!String.IsNullOrEmpty(fullFilename) && Directory.Exists(Path.GetDirectoryName(fullFilename)));
+            return (!String.IsNullOrEmpty(fullFilename) && Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(fullFilename))));
         }
         #endregion
 
@@ -239,11 +248,10 @@ namespace UndertakerService
         #region Validation: XmlWriter, ValidationEventHandler, EventArgs
 
         /// <summary>
-        /// Static field shared by every XmlIo instance. FileIsValidWith resets it to true and the
-        /// handler clears it, so two checks running at the same time on different instances can
-        /// overwrite each other's result.
+        /// Each XmlIo instance keeps its own result. FileIsValidWith resets it to true and the
+        /// handler clears it.
         /// </summary>
-        private static Boolean fileIsValid = true;
+        private Boolean fileIsValid = true;
         /// <summary>
         /// The Validation event will be raised when the XmlRead finds a validation error, for example when it finds
         /// an element with a name that isn't listed in the Schema.

@@ -237,7 +237,7 @@ namespace UndertakerService.Tests
 		}
 
 		[Fact]
-		public void AVehicleThatCantBeCreatedHasTheBodiesHandledOnTheSpot()
+		public void AVehicleOrDriverThatCantBeCreatedHasTheBodiesHandledOnTheSpot()
 		{
 			WriteSettings(config => config.VehicleName = "UNKNOWN");
 			var core = new Core();
@@ -249,6 +249,15 @@ namespace UndertakerService.Tests
 
 			core.RaiseKeyDown(Keys.F7);
 			Assert.Equal("Undertaker: Another prank call? Very funny! Ha ha!", Lines().Last());
+
+			WriteSettings(config => { });
+			var newBody = World.CreatePed(new Vector3(5, 3, 0));
+			newBody.isDead = true;
+			World.PedPoolSize = 3;
+			core.RaiseKeyDown(Keys.F7);
+			Assert.NotNull(Hearse);
+			Assert.False(newBody.Exists());
+			Assert.Equal("Undertaker: My work is done here.", Lines().Last());
 		}
 
 		[Fact]

@@ -34,6 +34,10 @@ namespace UndertakerService.Tests
 			Assert.Equal("CallUndertaker", key.Name);
 			Assert.Equal(Keys.F9, key.Key);
 			Assert.True(key.Ctrl && key.Shift && !key.Alt);
+
+			Assert.Throws<NullReferenceException>(() => xmlIo.Save<ConfigurationContainer>(null));
+			xmlIo.Save(config);
+			Assert.Equal(40, xmlIo.Load<ConfigurationContainer>().ChaseSpeed);
 		}
 
 		[Fact]

@@ -52,7 +52,10 @@ namespace GTA
 		public Ped CreatePedOnSeat(VehicleSeat seat)
 		{
 			var ped = World.CreatePed(Position);
-			ped.Task.EnterVehicle(this, seat);
+
+			if (ped != null)
+				ped.Task.EnterVehicle(this, seat);
+
 			return ped;
 		}
 

@@ -144,6 +144,11 @@ namespace GTA
 		public static readonly List<string> VehicleModelNames = new List<string>();
 
 		/// <summary>
+		/// How many peds the game holds at most; CreatePed gives null once they all exist.
+		/// </summary>
+		internal static int PedPoolSize = int.MaxValue;
+
+		/// <summary>
 		/// The host's side: deletes everything, for a new game.
 		/// </summary>
 		public static void Clear()
@@ -153,11 +158,15 @@ namespace GTA
 			peds.Clear();
 			vehicles.Clear();
 			VehicleModelNames.Clear();
+			PedPoolSize = int.MaxValue;
 			Game.LocalPlayer.Character = null;
 		}
 
 		public static Ped CreatePed(Vector3 position)
 		{
+			if (peds.Count(existing => existing.Exists()) >= PedPoolSize)
+				return null;
+
 			var ped = new Ped(position);
 			peds.Add(ped);
 			return ped;
