@@ -16,7 +16,7 @@ namespace UndertakerService
 
 		internal List<Ped> DeadPedsAround;
 		internal bool Dismissed;
-		internal int GlobalTickInterval = 250;
+		internal int GlobalTickInterval = CommonFunctions.SHORT_INTERVAL;
 		internal Ped Undertaker;
 		internal Vehicle Vehicle;
 
